@@ -93,8 +93,9 @@ namespace AppServer
 
         public void ActualizarSalidas(string pStCodProg)
         {
-            lock (Salidas) Salidas.Add(user + ":" + pStCodProg);
-            Console.WriteLine("Salida " + user + ":" + pStCodProg);
+            string salida = user + ":" + pStCodProg;
+            lock (Salidas) Salidas.Add(salida);
+            Console.WriteLine("Salida " + salida);
         }
 
         public void BuscarPathProgramaArreglo(object[] pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object[] pDataOUT)
