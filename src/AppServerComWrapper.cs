@@ -60,13 +60,14 @@ namespace ComBridge
             g_valueA = valueA;
             g_valueB = valueB;
 
+            if (com != null) ((IClientChannel)com).Abort();
             com = (new ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB).Channel);
         }
 
         /// <summary>
-        /// Retries once after a connection error or timeout. If the retry fails too, the exception
-        /// leaves that catch block as a plain WCF exception, because sibling catch clauses do not
-        /// handle it.
+        /// Retries once after a connection error. If the retry fails too, the exception leaves that
+        /// catch block as a plain WCF exception, because sibling catch clauses do not handle it. After
+        /// a timeout it reconnects but does not retry.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -102,18 +103,11 @@ namespace ComBridge
                     return result;
                 }
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
+                // The server may already have applied the delta, so it is not sent again.
                 InicializaServer();
-                result = (object)com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return result;
-                }
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -533,14 +527,11 @@ namespace ComBridge
                 pDataOUT = objData_out;
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
+                // The server may already have run the statement, so it is not sent again.
                 InicializaServer();
-                object[] objData = (object[])pDataIN;
-                object[] objData_out;
-                int result = com.EjecutarSQL(objData, out objData_out, out pStError);
-                pDataOUT = objData_out;
-                return result;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -1,10 +1,13 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
+using System.Threading;
 using AppServer;
+using ComBridge.ServiceReference;
 using Xunit;
 
 namespace ComBridge.Tests
@@ -154,8 +157,64 @@ namespace ComBridge.Tests
             host = AppServerService.Open(port);
             object dataOut;
             string error;
+            // Under Mono a lost connection shows as TimeoutException: the statement is not sent again.
+            Assert.Throws<COMException>(() => wrapper.EjecutarSQL(new object[] { "select 2" }, out dataOut, out error));
             Assert.Equal(0, wrapper.EjecutarSQL(new object[] { "select 2" }, out dataOut, out error));
             Assert.Equal("luis", ((object[])dataOut)[0]);
+            host.Close();
+        }
+
+        /// <summary>
+        /// Does the write, then answers later than the test's client waits.
+        /// </summary>
+        private class LateAppServer : AppServerService, IAppServerService
+        {
+            public static int Statements;
+
+            object IAppServerService.AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+            {
+                object result = AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                Thread.Sleep(1500);
+                return result;
+            }
+
+            int IAppServerService.EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+            {
+                Interlocked.Increment(ref Statements);
+                int result = EjecutarSQL(pDataIN, out pDataOUT, out pStError);
+                Thread.Sleep(1500);
+                return result;
+            }
+        }
+
+        private static void WaitBriefly(AppServerComWrapper wrapper)
+        {
+            object com = typeof(AppServerComWrapper).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(wrapper);
+            ((IContextChannel)com).OperationTimeout = TimeSpan.FromMilliseconds(500);
+        }
+
+        [Fact]
+        public void TimedOutWrite_ReconnectsButIsNotSentAgain()
+        {
+            int port = FreePort();
+            ServiceHost host = new ServiceHost(typeof(LateAppServer));
+            host.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/KNmIcUcpWCF");
+            host.Open();
+            AppServerComWrapper wrapper = Connect(port, "eva");
+            int errorCount;
+            object ownerData = "";
+
+            WaitBriefly(wrapper);
+            Assert.Throws<COMException>(() => wrapper.AS_ApplyUpdates("late", Encoding.UTF8.GetBytes("y"), 0, out errorCount, ref ownerData));
+            int recsOut;
+            object parameters = DBNull.Value;
+            Assert.Equal("y", Encoding.UTF8.GetString((byte[])wrapper.AS_GetRecords("late", -1, out recsOut, 0, null, ref parameters, ref ownerData)));
+
+            object dataOut;
+            string error;
+            WaitBriefly(wrapper);
+            Assert.Throws<COMException>(() => wrapper.EjecutarSQL(new object[] { "insert 1" }, out dataOut, out error));
+            Assert.Equal(1, LateAppServer.Statements);
             host.Close();
         }
 
