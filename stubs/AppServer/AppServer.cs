@@ -19,9 +19,9 @@ namespace AppServer
         private string user;
         private string company;
 
-        public static ServiceHost Open(int port)
+        public static ServiceHost Open(int port, Type service = null)
         {
-            ServiceHost host = new ServiceHost(typeof(AppServerService));
+            ServiceHost host = new ServiceHost(service ?? typeof(AppServerService));
             host.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None),
                 "net.tcp://localhost:" + port + "/KNmIcUcpWCF");
             ServiceDebugBehavior debug = host.Description.Behaviors.Find<ServiceDebugBehavior>();

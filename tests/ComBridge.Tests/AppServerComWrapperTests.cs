@@ -197,9 +197,7 @@ namespace ComBridge.Tests
         public void TimedOutWrite_ReconnectsButIsNotSentAgain()
         {
             int port = FreePort();
-            ServiceHost host = new ServiceHost(typeof(LateAppServer));
-            host.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/KNmIcUcpWCF");
-            host.Open();
+            ServiceHost host = AppServerService.Open(port, typeof(LateAppServer));
             AppServerComWrapper wrapper = Connect(port, "eva");
             int errorCount;
             object ownerData = "";
