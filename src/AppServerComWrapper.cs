@@ -33,8 +33,8 @@ namespace ComBridge
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         
         /// <summary>
         /// Reconnects and logs in again using the last endpoint values and login data. It must run
@@ -44,7 +44,7 @@ namespace ComBridge
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);  
@@ -53,15 +53,15 @@ namespace ComBridge
 
         #region Metodos de la interface
         
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
             // Kept so InicializaServer can rebuild the channel after a lost connection without
             // help from the client.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             if (com != null) ((IClientChannel)com).Abort();
-            com = (new ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB).Channel);
+            com = (new ServiceWrapper<ServiceReference.IAppServerService>(host, port).Channel);
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ namespace ComBridge
         /// <summary>
         /// Must be called before any other member, because it creates the service channel.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         #endregion
         
         #region "Funciones"
