@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using ComBridge;
 using KactusDiscovery;
 
 namespace ComBridge
@@ -61,7 +60,7 @@ namespace ComBridge
             g_port = port;
 
             if (com != null) ((IClientChannel)com).Abort();
-            com = (new ServiceWrapper<ServiceReference.IAppServerService>(host, port).Channel);
+            com = new ServiceWrapper<ServiceReference.IAppServerService>(host, port).Channel;
         }
 
         /// <summary>
@@ -74,7 +73,7 @@ namespace ComBridge
             object result;
             try
             {
-                result = (object)com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (result == null)
                 {
                     // COM callers get DBNull rather than a null reference when the server returns
@@ -93,7 +92,7 @@ namespace ComBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                result = (object)com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (result == null)
                 {
                     return DBNull.Value;
@@ -124,7 +123,7 @@ namespace ComBridge
             if (CommandText == null) CommandText = "";
             if (Params is DBNull) Params = "";
             object[] objParams;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 objParams = (object[])Params;
             else
             {
@@ -133,7 +132,7 @@ namespace ComBridge
             }
             try
             {
-                result = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objParams, ref OwnerData);
+                result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objParams, ref OwnerData);
                 // The caller's Params is cleared after a successful call, so parameter values the
                 // server sends back never reach the COM side.
                 Params = "";
@@ -146,14 +145,14 @@ namespace ComBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                result = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objParams, ref OwnerData);
+                result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objParams, ref OwnerData);
                 Params = "";
                 return result;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                result = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objParams, ref OwnerData);
+                result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objParams, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -457,8 +456,7 @@ namespace ComBridge
             try
             {
                 object[] objDataIN = (object[])pDataIN;
-                int result = com.GenerarRMT(objDataIN);
-                return result;
+                return com.GenerarRMT(objDataIN);
             }
             catch (FaultException ex)
             {
@@ -553,15 +551,15 @@ namespace ComBridge
          /// </summary>
          public void Dispose()
         {
-            if ((com != null))
+            if (com != null)
             {
-                if (((IClientChannel)(com)).State == CommunicationState.Faulted)
+                if (((IClientChannel)com).State == CommunicationState.Faulted)
                 {
-                    ((IClientChannel)(com)).Abort();
+                    ((IClientChannel)com).Abort();
                 }
                 else
                 {
-                    ((ICommunicationObject)((IClientChannel)(com))).Close();
+                    ((IClientChannel)com).Close();
                 }
             }
 
